@@ -1,6 +1,5 @@
 using DecodeUtils.Events;
 using System;
-using DecoderISO14443_3.Events;
 using DecodeUtils;
 using DecodeUtils.Enums;
 

@@ -1,6 +1,3 @@
-using DecoderFeliCa.Events;
-using DecoderISO14443_3.Events;
-
 namespace DecoderNFC
 {
     using System;
