@@ -679,7 +679,6 @@ namespace DecoderNFC
             var strFormatted = newEvent.ValueBytes[0].ToString("X2") + " " + newEvent.ValueBytes[1].ToString("X2");
             newEvent.ValueNode.AddChild(newEvent.ValueNode.Value + ": " + strFormatted, 2);
 
-            newEvent.NBBytes += 2;
             CCRCTools.AddCrc(newEvent, CCRCTools.ECrcType.Crc16A, newEvent.NBBytes - 2); // CRC
 
             return newEvent;
@@ -992,7 +991,6 @@ namespace DecoderNFC
         protected internal CEvent DecodeAttributeResponse(CEvent newEvent)
         {
             newEvent.EventType = new CNFCType(CNFCType.ENFCType.ATR_RES);
-            m_previousEvent = newEvent.EventType; // for next frame
             newEvent.ValueNode.Value = newEvent.EventType.EventType;
 
             byte val2Parse;
@@ -1210,6 +1208,7 @@ namespace DecoderNFC
                 }
             }
 
+            m_previousEvent = newEvent.EventType; // for next frame
             return newEvent;
         }
 
