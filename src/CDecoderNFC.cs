@@ -1466,6 +1466,7 @@ namespace DecoderNFC
                     DataVAL += "RFU";
                 }
 
+                DataVAL += ")";
                 nodeBRS.AddChild("DRI: " + DataVAL, 0);
             }
 
