@@ -20,6 +20,8 @@ namespace DecoderNFC.Tests
         private const string DepReqPni0 = "F0 06 D4 06 00 AA BB E6 C8";
         private const string DepResPni0 = "F0 06 D5 07 00 CC DD AC E8";
         private const string DepReqPni1 = "F0 04 D4 06 01 2B 44";
+        private const string DslReq = "F0 03 D4 08 5C 7A";
+        private const string DslRes = "F0 03 D5 09 0D 72";
 
         [Fact]
         public void DecodesNfcAActivation()
@@ -95,8 +97,8 @@ namespace DecoderNFC.Tests
         public void DecodesNfcDepDeactivation()
         {
             var decoder = NewDecoder();
-            Ok(decoder, ESender.Reader, "F0 03 D4 08 5C 7A", "DSL_REQ");
-            Ok(decoder, ESender.Picc, "F0 03 D5 09 0D 72", "DSL_RES");
+            Ok(decoder, ESender.Reader, DslReq, "DSL_REQ");
+            Ok(decoder, ESender.Picc, DslRes, "DSL_RES");
             Ok(decoder, ESender.Reader, "F0 03 D4 0A 4E 59", "RLS_REQ");
             Ok(decoder, ESender.Picc, "F0 03 D5 0B 1F 51", "RLS_RES");
         }
@@ -195,8 +197,8 @@ namespace DecoderNFC.Tests
                 Ok(decoder, ESender.Picc, AtrResF0, "ATR_RES");
                 Ok(decoder, ESender.Reader, DepReqPni0, "DEP_REQ");
                 Ok(decoder, ESender.Picc, DepResPni0, "DEP_RES");
-                Ok(decoder, ESender.Reader, "F0 03 D4 08 5C 7A", "DSL_REQ");
-                Ok(decoder, ESender.Picc, "F0 03 D5 09 0D 72", "DSL_RES");
+                Ok(decoder, ESender.Reader, DslReq, "DSL_REQ");
+                Ok(decoder, ESender.Picc, DslRes, "DSL_RES");
             }
         }
 
