@@ -169,10 +169,10 @@ namespace DecoderNFC
                     }
                     break;
 
-                // A target PNI error counts only on DEP_REQ or DEP_RES_ACK events.
+                // A target PNI error counts only on DEP_RES or DEP_RES_ACK events.
                 case InvalidPniTarget:
                     // relevant only if on X_REQ_XXX or X_RES_XXX
-                    if((eventType.EventType.Equals(CNFCType.GetNFCTypeLabel(CNFCType.ENFCType.DEP_REQ))) || 
+                    if((eventType.EventType.Equals(CNFCType.GetNFCTypeLabel(CNFCType.ENFCType.DEP_RES))) || 
                         (eventType.EventType.Equals(CNFCType.GetNFCTypeLabel(CNFCType.ENFCType.DEP_RES_ACK))))
                     {
                         error = ERelevantError.error;

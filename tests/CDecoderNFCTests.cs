@@ -160,7 +160,7 @@ namespace DecoderNFC.Tests
             Assert.Equal(ERelevantError.error, Relevant(CNfcIp1Status.InvalidPniInitiator, CNFCType.ENFCType.DEP_REQ_NACK));
             Assert.Equal(ERelevantError.none, Relevant(CNfcIp1Status.InvalidPniInitiator, CNFCType.ENFCType.DEP_RES));
             Assert.Equal(ERelevantError.error, Relevant(CNfcIp1Status.InvalidPniTarget, CNFCType.ENFCType.DEP_RES_ACK));
-            Assert.Equal(ERelevantError.none, Relevant(CNfcIp1Status.InvalidPniTarget, CNFCType.ENFCType.DEP_RES));
+            Assert.Equal(ERelevantError.none, Relevant(CNfcIp1Status.InvalidPniTarget, CNFCType.ENFCType.DEP_REQ));
             Assert.Equal(ERelevantError.error, Relevant("CRC_ERROR", CNFCType.ENFCType.RLS_RES));
             Assert.Equal(ERelevantError.error, Relevant(CNfcIp1Status.InvalidLenByte, CNFCType.ENFCType.WUP_REQ));
             Assert.Equal(ERelevantError.none, Relevant("CRC_ERROR", CNFCType.ENFCType.SEL_RES));
@@ -180,6 +180,7 @@ namespace DecoderNFC.Tests
             Decode(decoder, ESender.Reader, DepReqPni0);
             var wrongRes = Decode(decoder, ESender.Picc, "F0 04 D5 07 01 2F 07");
             Assert.Equal("INVALID_PNI_TARGET", Node(wrongRes, "PNI").EventNodeStatus.StatusName);
+            Assert.Equal(ERelevantError.error, CNfcIp1Status.IsRelevantError(Node(wrongRes, "PNI").EventNodeStatus.StatusName, wrongRes.EventType));
 
             decoder = NewDecoder();
             Decode(decoder, ESender.Reader, DepReqPni0);
