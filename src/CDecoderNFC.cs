@@ -210,7 +210,7 @@ namespace DecoderNFC
             {
                 newEvent = DecodePollingRequest(newEvent);
             }
-            else if (WaitingForPollingResp && sender == ESender.Picc)
+            else if (WaitingForPollingResp && sender == ESender.Picc && newEvent.NBBytes > 3)
             {
                 newEvent = DecodePollingResponse(newEvent);
             }
@@ -747,15 +747,15 @@ namespace DecoderNFC
             nodePayload.AddChild(newEvent.ValueBytes[3].ToString("X2"), new CEventNodeType(CEventNodeType.EEventNodeTypeBase.Data), 1);
 
             var nodeId = nodePayload.AddChild("NFCID2", 0);
-            // The response is read at fixed indexes up to 19, so it needs at least 20 bytes before
-            // the CRC. Indexes 4 to 11 hold NFCID2 and 12 to 19 the PAD.
-            for (var i = 4; i < 12; i++)
+            // Indexes 4 to 11 hold NFCID2 and 12 to 19 the PAD. Both stop at the CRC, and a
+            // response that ends before the PAD does is marked too short.
+            for (var i = 4; i < 12 && i < newEvent.NBBytes - 2; i++)
             {
                 nodeId.AddChild(newEvent.ValueBytes[i].ToString("X2"), new CEventNodeType(CEventNodeType.EEventNodeTypeBase.Data), 1);
             }
 
             var nodePad = nodePayload.AddChild("PAD", 0);
-            for (var i = 12; i < 20; i++)
+            for (var i = 12; i < 20 && i < newEvent.NBBytes - 2; i++)
             {
                 nodePad.AddChild(newEvent.ValueBytes[i].ToString("X2"), new CEventNodeType(CEventNodeType.EEventNodeTypeBase.Data), 1);
             }
@@ -770,6 +770,10 @@ namespace DecoderNFC
                 {
                     nodeInvalid.AddChild(newEvent.ValueBytes[j].ToString("X2"), new CEventNodeType(CEventNodeType.EEventNodeTypeBase.Data), 1);
                 }
+            }
+            else if (newEvent.NBBytes < 22)
+            {
+                newEvent.Status = EErrorCode.InvalidLength;
             }
 
             CCRCTools.AddCrc(newEvent, CCRCTools.ECrcType.FelicaCrc, 2, newEvent.NBBytes - 2);

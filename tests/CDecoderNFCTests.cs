@@ -51,6 +51,15 @@ namespace DecoderNFC.Tests
             Ok(decoder, ESender.Reader, "B2 4D 06 00 FF FF 01 00 3A 10", "POLLING_REQ");
             var response = Ok(decoder, ESender.Picc, "B2 4D 12 01 01 02 03 04 05 06 07 08 00 00 00 00 00 00 00 00 B5 FD", "POLLING_RES");
             Assert.Equal(new[] { "01", "02", "03", "04", "05", "06", "07", "08" }, Node(response, "NFCID2").Nodes.Select(n => n.Value));
+
+            Decode(decoder, ESender.Reader, "B2 4D 06 00 FF FF 01 00 3A 10");
+            var noPad = Decode(decoder, ESender.Picc, "B2 4D 0A 01 01 02 03 04 05 06 07 08 09 4E");
+            Assert.Equal(EErrorCode.InvalidLength, noPad.Status);
+            Assert.Equal(8, Node(noPad, "NFCID2").Nodes.Count);
+            Assert.Empty(Node(noPad, "PAD").Nodes);
+            Assert.Null(Node(noPad, "CRC").EventNodeStatus);
+            Decode(decoder, ESender.Reader, "B2 4D 06 00 FF FF 01 00 3A 10");
+            Assert.Equal("Unknown", Decode(decoder, ESender.Picc, "01 02 03").EventType.EventType);
         }
 
         [Fact]
