@@ -22,6 +22,7 @@ namespace DecoderNFC.Tests
         private const string DepReqPni1 = "F0 04 D4 06 01 2B 44";
         private const string DslReq = "F0 03 D4 08 5C 7A";
         private const string DslRes = "F0 03 D5 09 0D 72";
+        private const string PollingReq = "B2 4D 06 00 FF FF 01 00 3A 10";
 
         [Fact]
         public void DecodesNfcAActivation()
@@ -48,17 +49,17 @@ namespace DecoderNFC.Tests
         public void DecodesNfcFPolling()
         {
             var decoder = NewDecoder();
-            Ok(decoder, ESender.Reader, "B2 4D 06 00 FF FF 01 00 3A 10", "POLLING_REQ");
+            Ok(decoder, ESender.Reader, PollingReq, "POLLING_REQ");
             var response = Ok(decoder, ESender.Picc, "B2 4D 12 01 01 02 03 04 05 06 07 08 00 00 00 00 00 00 00 00 B5 FD", "POLLING_RES");
             Assert.Equal(new[] { "01", "02", "03", "04", "05", "06", "07", "08" }, Node(response, "NFCID2").Nodes.Select(n => n.Value));
 
-            Decode(decoder, ESender.Reader, "B2 4D 06 00 FF FF 01 00 3A 10");
+            Decode(decoder, ESender.Reader, PollingReq);
             var noPad = Decode(decoder, ESender.Picc, "B2 4D 0A 01 01 02 03 04 05 06 07 08 09 4E");
             Assert.Equal(EErrorCode.InvalidLength, noPad.Status);
             Assert.Equal(8, Node(noPad, "NFCID2").Nodes.Count);
             Assert.Empty(Node(noPad, "PAD").Nodes);
             Assert.Null(Node(noPad, "CRC").EventNodeStatus);
-            Decode(decoder, ESender.Reader, "B2 4D 06 00 FF FF 01 00 3A 10");
+            Decode(decoder, ESender.Reader, PollingReq);
             Assert.Equal("Unknown", Decode(decoder, ESender.Picc, "01 02 03").EventType.EventType);
         }
 
