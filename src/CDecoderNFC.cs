@@ -1649,7 +1649,7 @@ namespace DecoderNFC
 
                     // The direction alone tells a DEP_REQ from a DEP_RES, because both share this
                     // decoder.
-                    newEvent.EventType = newEvent.Direction == ESender.Coupler ? (CEventType)new CNFCType(CNFCType.ENFCType.DEP_REQ) : (CEventType)new CNFCType(CNFCType.ENFCType.DEP_RES);
+                    newEvent.EventType = newEvent.Direction == ESender.Coupler ? new CNFCType(CNFCType.ENFCType.DEP_REQ) : new CNFCType(CNFCType.ENFCType.DEP_RES);
 
                     if ((dataByte & 0x10) == 0)
                     {
@@ -1715,12 +1715,12 @@ namespace DecoderNFC
                     if ((dataByte & 0x10) == 0)
                     {
                         nodePFB.AddChild("ACK", 0);
-                        newEvent.EventType = newEvent.Direction == ESender.Coupler ? (CEventType)new CNFCType(CNFCType.ENFCType.DEP_REQ_ACK) : (CEventType)new CNFCType(CNFCType.ENFCType.DEP_RES_ACK);
+                        newEvent.EventType = newEvent.Direction == ESender.Coupler ? new CNFCType(CNFCType.ENFCType.DEP_REQ_ACK) : new CNFCType(CNFCType.ENFCType.DEP_RES_ACK);
                     }
                     else
                     {
                         nodePFB.AddChild("NACK", 0);
-                        newEvent.EventType = newEvent.Direction == ESender.Coupler ? (CEventType)new CNFCType(CNFCType.ENFCType.DEP_REQ_NACK) : (CEventType)new CNFCType(CNFCType.ENFCType.DEP_RES_NACK);
+                        newEvent.EventType = newEvent.Direction == ESender.Coupler ? new CNFCType(CNFCType.ENFCType.DEP_REQ_NACK) : new CNFCType(CNFCType.ENFCType.DEP_RES_NACK);
                     }
 
                     if ((dataByte & 0x08) == 0)
@@ -1764,7 +1764,7 @@ namespace DecoderNFC
                     else
                     {
                         nodePFB.AddChild("TIME-OUT EXTENSION", 0);
-                        newEvent.EventType = newEvent.Direction == ESender.Coupler ? (CEventType)new CNFCType(CNFCType.ENFCType.DEP_REQ_TIMEOUT) : (CEventType)new CNFCType(CNFCType.ENFCType.DEP_RES_TIMEOUT);
+                        newEvent.EventType = newEvent.Direction == ESender.Coupler ? new CNFCType(CNFCType.ENFCType.DEP_REQ_TIMEOUT) : new CNFCType(CNFCType.ENFCType.DEP_RES_TIMEOUT);
                         hasTo = true;
                     }
 
