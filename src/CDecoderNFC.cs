@@ -496,9 +496,7 @@ namespace DecoderNFC
                     else if (newEvent.NBBytes > 9)
                     {
                         newEvent.Status = EErrorCode.InvalidPayload;
-                        var i = 9;
-
-                        CFrameTools.InvalidBytes(newEvent, i);
+                        CFrameTools.InvalidBytes(newEvent, 9);
                     }
 
                     // The target's next frame is expected to be SEL_RES.
@@ -705,7 +703,7 @@ namespace DecoderNFC
                 newEvent.Status = EErrorCode.InvalidPayload;
             }
 
-            var nodeLen = newEvent.ValueNode.AddChild("LEN: " + newEvent.ValueBytes[2].ToString("X2") + " (" + lenByte + " bytes)", 1);
+            newEvent.ValueNode.AddChild("LEN: " + newEvent.ValueBytes[2].ToString("X2") + " (" + lenByte + " bytes)", 1);
 
             var nodePayload = newEvent.ValueNode.AddChild("Payload", 0);
             nodePayload.AddChild(newEvent.ValueBytes[3].ToString("X2"), new CEventNodeType(CEventNodeType.EEventNodeTypeBase.Data), 1);
@@ -741,7 +739,7 @@ namespace DecoderNFC
                 newEvent.Status = EErrorCode.InvalidPayload;
             }
 
-            var nodeLen = newEvent.ValueNode.AddChild("LEN: " + newEvent.ValueBytes[2].ToString("X2") + " (" + lenByte + " bytes)", 1);
+            newEvent.ValueNode.AddChild("LEN: " + newEvent.ValueBytes[2].ToString("X2") + " (" + lenByte + " bytes)", 1);
 
             var nodePayload = newEvent.ValueNode.AddChild("Payload", 0);
             nodePayload.AddChild(newEvent.ValueBytes[3].ToString("X2"), new CEventNodeType(CEventNodeType.EEventNodeTypeBase.Data), 1);
@@ -817,7 +815,7 @@ namespace DecoderNFC
 
             // Len byte
             int offSet = offset;
-            var nodeLen = newEvent.ValueNode.AddChild("LEN: " + lenTransportFrame.ToString("X2") + " (" + lenTransportFrame + " bytes)", 1);
+            newEvent.ValueNode.AddChild("LEN: " + lenTransportFrame.ToString("X2") + " (" + lenTransportFrame + " bytes)", 1);
 
             newEvent.ValueNode.AddChild("CMD: " + newEvent.ValueBytes[offSet - 2].ToString("X2") + " " + newEvent.ValueBytes[offSet - 1].ToString("X2"), 2);
 
@@ -1018,7 +1016,7 @@ namespace DecoderNFC
 
             // Len byte
             int offSet = offset;
-            var nodeTransportFrameLen = newEvent.ValueNode.AddChild("LEN: " + lenTransportFrame.ToString("X2") + " (" + lenTransportFrame + " bytes)", 1);
+            newEvent.ValueNode.AddChild("LEN: " + lenTransportFrame.ToString("X2") + " (" + lenTransportFrame + " bytes)", 1);
 
             // cmd bytes
             newEvent.ValueNode.AddChild("CMD: " + newEvent.ValueBytes[offSet - 2].ToString("X2") + " " + newEvent.ValueBytes[offSet - 1].ToString("X2"), 2);
@@ -1121,10 +1119,9 @@ namespace DecoderNFC
                 }
                 else
                 {
-                    var exp = val2Parse;
                     // RWT = 302.0649 µs × 2^TO. Example: TO = 4 gives about 4833 µs, shown as
                     // 4.833 ms. Values of 14 and above are capped at 4949000 µs.
-                    val = 302.06489675516224d * Math.Pow(2, exp);
+                    val = 302.06489675516224d * Math.Pow(2, val2Parse);
                 }
 
                 if (val / 1000 > 0)
@@ -1245,7 +1242,7 @@ namespace DecoderNFC
 
             // Len byte
             int offSet = offset;
-            var nodeTransportFrameLen = newEvent.ValueNode.AddChild("LEN: " + lenTransportFrame.ToString("X2") + " (" + lenTransportFrame + " bytes)", 1);
+            newEvent.ValueNode.AddChild("LEN: " + lenTransportFrame.ToString("X2") + " (" + lenTransportFrame + " bytes)", 1);
 
             // cmd bytes
             newEvent.ValueNode.AddChild("CMD: " + newEvent.ValueBytes[offSet - 2].ToString("X2") + " " + newEvent.ValueBytes[offSet - 1].ToString("X2"), 2);
@@ -1316,7 +1313,7 @@ namespace DecoderNFC
 
             // Len byte
             int offSet = offset;
-            var nodeTransportFrameLen = newEvent.ValueNode.AddChild("LEN: " + lenTransportFrame.ToString("X2") + " (" + lenTransportFrame + " bytes)", 1);
+            newEvent.ValueNode.AddChild("LEN: " + lenTransportFrame.ToString("X2") + " (" + lenTransportFrame + " bytes)", 1);
 
             // cmd bytes
             newEvent.ValueNode.AddChild("CMD: " + newEvent.ValueBytes[offSet - 2].ToString("X2") + " " + newEvent.ValueBytes[offSet - 1].ToString("X2"), 2);
@@ -1377,7 +1374,7 @@ namespace DecoderNFC
 
             // Len byte
             int offSet = offset;
-            var nodeTransportFrameLen = newEvent.ValueNode.AddChild("LEN: " + lenTransportFrame.ToString("X2") + " (" + lenTransportFrame + " bytes)", 1);
+            newEvent.ValueNode.AddChild("LEN: " + lenTransportFrame.ToString("X2") + " (" + lenTransportFrame + " bytes)", 1);
 
             // cmd bytes
             newEvent.ValueNode.AddChild("CMD: " + newEvent.ValueBytes[offSet - 2].ToString("X2") + " " + newEvent.ValueBytes[offSet - 1].ToString("X2"), 2);
@@ -1554,7 +1551,7 @@ namespace DecoderNFC
 
             // Len byte
             int offSet = offset;
-            var nodeTransportFrameLen = newEvent.ValueNode.AddChild("LEN: " + lenTransportFrame.ToString("X2") + " (" + lenTransportFrame + " bytes)", 1);
+            newEvent.ValueNode.AddChild("LEN: " + lenTransportFrame.ToString("X2") + " (" + lenTransportFrame + " bytes)", 1);
 
             // cmd bytes
             newEvent.ValueNode.AddChild("CMD: " + newEvent.ValueBytes[offSet - 2].ToString("X2") + " " + newEvent.ValueBytes[offSet - 1].ToString("X2"), 2);
@@ -1831,13 +1828,12 @@ namespace DecoderNFC
             if (offSet < newEvent.NBBytes - 2)
             {
                 var nodeData = newEvent.ValueNode.AddChild("Data", 0);
-                var offSetNodeData = offSet;
 
                 if (hasData)
                 {
                     var chaining = EventTechnology.IsCard(newEvent.Direction) ? ChainingPicc : ChainingPcd;
 
-                    offSet = DecodeDataBlock(newEvent, nodeData, offSetNodeData, chainingTx, chaining);
+                    offSet = DecodeDataBlock(newEvent, nodeData, offSet, chainingTx, chaining);
 
                     nodeData.Value = nodeData.Value + " (" + nodeData.Nodes.Count + " bytes)";
 
@@ -1931,7 +1927,7 @@ namespace DecoderNFC
 
             // Len byte
             var offSet = offset;
-            var nodeTransportFrameLen = newEvent.ValueNode.AddChild("LEN: " + lenTransportFrame.ToString("X2") + " (" + lenTransportFrame + " bytes)", 1);
+            newEvent.ValueNode.AddChild("LEN: " + lenTransportFrame.ToString("X2") + " (" + lenTransportFrame + " bytes)", 1);
 
             // cmd bytes
             newEvent.ValueNode.AddChild("CMD: " + newEvent.ValueBytes[offSet - 2].ToString("X2") + " " + newEvent.ValueBytes[offSet - 1].ToString("X2"), 2);
@@ -2004,7 +2000,7 @@ namespace DecoderNFC
 
             // Len byte
             var offSet = offset;
-            var nodeTransportFrameLen = newEvent.ValueNode.AddChild("LEN = " + lenTransportFrame.ToString("X2") + " (" + lenTransportFrame + " bytes)", 1);
+            newEvent.ValueNode.AddChild("LEN = " + lenTransportFrame.ToString("X2") + " (" + lenTransportFrame + " bytes)", 1);
 
             // cmd bytes
             newEvent.ValueNode.AddChild("CMD = " + newEvent.ValueBytes[offSet - 2].ToString("X2") + " " + newEvent.ValueBytes[offSet - 1].ToString("X2"), 2);
@@ -2074,7 +2070,7 @@ namespace DecoderNFC
         {
             // Only these senders are handled here, which keeps frames logged with other sender
             // codes for the FeliCa decoder.
-            return sender == ESender.Reader || sender == ESender.Commun || sender == ESender.RN || sender == ESender.Tag || sender == ESender.Coupler || sender == ESender.Picc ? true : false;
+            return sender == ESender.Reader || sender == ESender.Commun || sender == ESender.RN || sender == ESender.Tag || sender == ESender.Coupler || sender == ESender.Picc;
         }
 
         /// <summary>
