@@ -431,19 +431,19 @@ namespace DecoderNFC
 
             if (newEvent.NBBytes > 1)
             {
-                var tmp = newEvent.ValueBytes[1];
+                var selPar = newEvent.ValueBytes[1];
                 // The high nibble of SEL_PAR counts whole bytes sent, including the command and
                 // SEL_PAR itself, and the low nibble counts extra bits. 0x70 means the full seven
                 // bytes, which makes the frame a SEL_REQ instead of an anticollision request.
-                var byteCount = (byte)(tmp >> 4);
-                var bitCount = (byte)(tmp & 0x0F);
+                var byteCount = (byte)(selPar >> 4);
+                var bitCount = (byte)(selPar & 0x0F);
 
-                var strHexa = "SEL_PAR: " + tmp.ToString("X2");
+                var strHexa = "SEL_PAR: " + selPar.ToString("X2");
                 var nodeParity = newEvent.ValueNode.AddChild(strHexa, 1);
                 nodeParity.AddChild("Byte count: " + byteCount, 0);
                 nodeParity.AddChild("Bit  count: " + bitCount, 0);
 
-                if (tmp == 0x70)
+                if (selPar == 0x70)
                 {
                     // SEL_REQ
                     newEvent.EventType = new CNFCType(CNFCType.ENFCType.SEL_REQ);
@@ -504,7 +504,7 @@ namespace DecoderNFC
                 }
                 else
                 {
-                    // SDR_REQ
+                    // SDD_REQ
                     newEvent.EventType = new CNFCType(CNFCType.ENFCType.SDD_REQ);
                     m_previousEvent = newEvent.EventType; // for next frame
                     newEvent.ValueNode.Value = newEvent.EventType.EventType;
@@ -624,15 +624,15 @@ namespace DecoderNFC
             newEvent.EventType = new CNFCType(CNFCType.ENFCType.SEL_RES);
             m_previousEvent = newEvent.EventType; // for next frame
             newEvent.ValueNode.Value = newEvent.EventType.EventType;
-            var sendbyte = newEvent.ValueBytes[0];
+            var selRes = newEvent.ValueBytes[0];
 
-            newEvent.ValueNode.AddChild((newEvent.ValueNode.Value) + ": " + sendbyte.ToString("X2"), 1);
+            newEvent.ValueNode.AddChild((newEvent.ValueNode.Value) + ": " + selRes.ToString("X2"), 1);
             // Bit 2 set means the NFCID1 continues at the next cascade level. Only a complete
             // NFCID1 reports bit 6, and that bit decides whether this decoder is shown.
-            if ((sendbyte & 4) == 0)
+            if ((selRes & 4) == 0)
             {
                 newEvent.ValueNode.AddChild("NFCID1 complete", 0);
-                if ((sendbyte & 64) == 0)
+                if ((selRes & 64) == 0)
                 {
                     newEvent.ValueNode.AddChild("Target not compliant with NFC Transport", 0);
                     m_decoderShouldbeDisplayed = false;
@@ -1170,13 +1170,13 @@ namespace DecoderNFC
                 newEvent.Status = EErrorCode.InvalidLength; // second to last byte is missing
             }
 
-            // Tt
+            // Gt
             if (offSet < newEvent.NBBytes - 2)
             {
-                var nodeTt = newEvent.ValueNode.AddChild("Gt", 0);
+                var nodeGt = newEvent.ValueNode.AddChild("Gt", 0);
                 while (offSet < newEvent.NBBytes - 2 && offSet < lenTransportFrame + offset - 3)
                 {
-                    nodeTt.AddChild(newEvent.ValueBytes[offSet].ToString("X2"), new CEventNodeType(CEventNodeType.EEventNodeTypeBase.Data), 1);
+                    nodeGt.AddChild(newEvent.ValueBytes[offSet].ToString("X2"), new CEventNodeType(CEventNodeType.EEventNodeTypeBase.Data), 1);
                     offSet++;
                 }
 
