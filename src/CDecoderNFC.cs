@@ -2111,7 +2111,7 @@ namespace DecoderNFC
                     if (pniReceived != 0x00)
                     {
                         pniNode.EventNodeStatus = new CNfcIp1Status(CNfcIp1Status.ENfcIp1Status.InvalidPniInitiator);
-                        pniNode.EventNodeStatus.StatusDescription += "First DEP_REQ must have a PNI = 0";
+                        pniNode.EventNodeStatus.StatusDescription += CNfcIp1Status.InvalidPniInitiatorStartDesc;
                     }
                     else
                     {
@@ -2125,12 +2125,12 @@ namespace DecoderNFC
                     if (_pniAknowledged == true && _currentPni != pniReceived)
                     {
                         pniNode.EventNodeStatus = new CNfcIp1Status(CNfcIp1Status.ENfcIp1Status.InvalidPniInitiator);
-                        pniNode.EventNodeStatus.StatusDescription += "PNI must have been incremented";
+                        pniNode.EventNodeStatus.StatusDescription += CNfcIp1Status.InvalidPniInitiatorAckDesc;
                     }
                     else if (_pniAknowledged == false && _currentPni == pniReceived)
                     {
                         pniNode.EventNodeStatus = new CNfcIp1Status(CNfcIp1Status.ENfcIp1Status.InvalidPniInitiator);
-                        pniNode.EventNodeStatus.StatusDescription += "DEP_REQ not aknowledged by Target, the PNI must have been current PNI minus 1";
+                        pniNode.EventNodeStatus.StatusDescription += CNfcIp1Status.InvalidPniInitiatorNackDesc;
                     }
                     else if (_pniAknowledged == true)
                     {
@@ -2158,7 +2158,7 @@ namespace DecoderNFC
                 if (pniReceived != PreviousPni())
                 {
                     pniNode.EventNodeStatus = new CNfcIp1Status(CNfcIp1Status.ENfcIp1Status.InvalidPniInitiator);
-                    pniNode.EventNodeStatus.StatusDescription += "PNI of the NACK_PDU must be current PNI minus 1";
+                    pniNode.EventNodeStatus.StatusDescription += CNfcIp1Status.InvalidPniInititatorNackPduDesc;
                 }
             }
             else if (eventType.EventType.Equals(CNFCType.GetNFCTypeLabel(CNFCType.ENFCType.DEP_REQ_ACK)) ||
